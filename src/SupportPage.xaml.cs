@@ -1,0 +1,82 @@
+using ZalvaZo.Models;
+using ZalvaZo.ViewModels;
+using Newtonsoft.Json;
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ZalvaZo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SupportPage : ContentPage
+    {
+        public SupportPage()
+        {
+            InitializeComponent();
+            bbounce();
+        }
+
+        public async void bbounce()
+        {
+            await this.ScaleTo(0.2, 250, Easing.BounceIn);
+            await this.ScaleTo(0.5, 250, Easing.BounceOut);
+            await this.ScaleTo(1.0, 250, Easing.BounceOut);
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                await App.RootPage.NavigateFromMenu((int)MenuItemType.Home);
+            });
+            return true;
+        }
+
+        private static string Enc(object value)
+        {
+            return Uri.EscapeDataString(value?.ToString() ?? "");
+        }
+
+        private async void Send_Clicked(object sender, EventArgs e)
+        {
+            SendingIndicator.IsRunning = true;
+            Send_btn.IsEnabled = false;
+            Result.Text = "Sending...";
+            Result.TextColor = Color.Green;
+            string gg = $@"username={Enc(App.Username)}&password={Enc(App.Password)}&heading={Enc(Subject.Text)}&message={Enc(Body.Text)}&department={Enc(Department.SelectedItem)}";
+            string sss = @"https://www.mobileapi.example/send_support.php?" + gg;
+            var client = new HttpClient();
+            try
+            {
+                HttpResponseMessage response = await client.GetAsync(sss);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    await Task.Delay(2500);
+                    LogResult processRequest = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
+                    if (processRequest != null && processRequest.status == 1)
+                    {
+                        Result.Text = processRequest.response;
+                        Result.TextColor = Color.Green;
+                        SendingIndicator.IsRunning = false;
+                    }
+                    else if (processRequest != null && processRequest.status == 0)
+                    {
+                        Result.Text = processRequest.response;
+                        Result.TextColor = Color.Red;
+                        SendingIndicator.IsRunning = false;
+                    }
+                }
+            }
+            catch
+            {
+                Result.Text = "Connection Failed";
+                Result.TextColor = Color.Red;
+                SendingIndicator.IsRunning = false;
+            }
+            Send_btn.IsEnabled = true;
+        }
+    }
+}

@@ -1,0 +1,244 @@
+using ZalvaZo.HelperClasses;
+using ZalvaZo.Models;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace ZalvaZo.ViewModels
+{
+    public class CugViewModel : HelperClasses.Notify
+    {
+        #region PROPERTIES
+        public List<Cug> _cugHistory;
+        public string _mobileNumber;
+        public string _message1;
+        public Color _messageColor;
+        public string _password;
+        public string _message2;
+        public string _network;
+        public List<string> _networks;
+        public bool _isRunning;
+
+        public List<Cug> CugHistory
+        {
+            get => _cugHistory; set
+            {
+                if (_cugHistory != value)
+                {
+                    this.SetProperty(ref _cugHistory, value, nameof(CugHistory));
+                }
+            }
+        }
+
+        public string MobileNumber
+        {
+            get => _mobileNumber; set
+            {
+                if (_mobileNumber != value)
+                {
+                    this.SetProperty(ref _mobileNumber, value, nameof(MobileNumber));
+                }
+            }
+        }
+
+        public string Message1
+        {
+            get => _message1; set
+            {
+                if (_message1 != value)
+                {
+                    this.SetProperty(ref _message1, value, nameof(Message1));
+                }
+            }
+        }
+
+        public Color MessageColor
+        {
+            get => _messageColor; set
+            {
+                if (_messageColor != value)
+                {
+                    this.SetProperty(ref _messageColor, value, nameof(MessageColor));
+                }
+            }
+        }
+
+        public string TPassword
+        {
+            get => _password; set
+            {
+                if (_password != value)
+                {
+                    this.SetProperty(ref _password, value, nameof(TPassword));
+                }
+            }
+        }
+
+        public string Message2
+        {
+            get => _message2; set
+            {
+                if (_message2 != value)
+                {
+                    this.SetProperty(ref _message2, value, nameof(Message2));
+                }
+            }
+        }
+
+        public string Network
+        {
+            get => _network; set
+            {
+                if (_network != value)
+                {
+                    this.SetProperty(ref _network, value, nameof(Network));
+                }
+            }
+        }
+
+        public List<string> Networks
+        {
+            get => _networks; set
+            {
+                if (_networks != value)
+                {
+                    this.SetProperty(ref _networks, value, nameof(Networks));
+                }
+            }
+        }
+
+        public bool HistoryIsRunning { get => _isRunning; set { if (_isRunning != value) { this.SetProperty(ref _isRunning, value, nameof(HistoryIsRunning)); } } }
+
+        #endregion
+
+        #region METHODS
+
+        public async void loadHistory()
+        {
+            HistoryIsRunning = true;
+
+            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password);
+            string url_remote = "https://www.mobileapi.walletservice.example/cug_history.php?" + memberAuth;
+            HttpClient client = new HttpClient();
+
+            try
+            {
+                var result = await client.GetAsync(url_remote);
+
+                if (result.StatusCode == HttpStatusCode.OK)
+                {
+                    await Task.Delay(2500);
+                    string response = await result.Content.ReadAsStringAsync();
+                    var results = JsonConvert.DeserializeObject<CugHistory>(response);
+                    CugHistory = results.HistoryList;
+                    Message1 = results.Message1;
+                    Message2 = results.Message2;
+                    MessageColor = Color.Red;
+                    if (results.Pop != null)
+                    {
+                        App.Display(results.Pop);
+                    }
+                    loadNetworks();
+                }
+            }
+            catch (Exception e)
+            {
+                App.Display("Failed to load, Check connection." + e.Message);
+            }
+        }
+
+        public async void AddCug()
+        {
+            HistoryIsRunning = true;
+            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&phone=" + Encode(MobileNumber) + "&tpassword=" + Encode(TPassword) + "&network=" + Encode(Network);
+            string url_remote = "https://www.mobileapi.walletservice.example/process_cug.php?" + memberAuth;
+            HttpClient client = new HttpClient();
+            try
+            {
+                var result = await client.GetAsync(url_remote);
+
+                if (result.StatusCode == HttpStatusCode.OK)
+                {
+                    await Task.Delay(2500);
+                    string response = await result.Content.ReadAsStringAsync();
+                    var results = JsonConvert.DeserializeObject<LogResult>(response);
+                    Message1 = results.response;
+                    if (results.status == 1)
+                    {
+                        MessageColor = Color.Green;
+                    }
+                    else
+                    {
+                        MessageColor = Color.Red;
+                    }
+
+                    App.Display(results.response);
+                }
+            }
+            catch (Exception e)
+            {
+                App.Display("Failed to load, Check connection." + e.Message);
+            }
+            HistoryIsRunning = false;
+        }
+
+        public async void loadNetworks()
+        {
+            string url_remote = "https://www.mobileapi.walletservice.example/cug_networks.php";
+            HttpClient client = new HttpClient();
+
+            try
+            {
+                var result = await client.GetAsync(url_remote);
+
+                if (result.StatusCode == HttpStatusCode.OK)
+                {
+                    string response = await result.Content.ReadAsStringAsync();
+                    var results = JsonConvert.DeserializeObject<List<string>>(response);
+                    Networks = results;
+                }
+            }
+            catch (Exception e)
+            {
+                App.Display("Failed to load Networks." + e.Message);
+            }
+            HistoryIsRunning = false;
+        }
+
+        private static string Encode(string value)
+        {
+            return Uri.EscapeDataString(value ?? string.Empty);
+        }
+
+        #endregion
+
+        #region COMMANDS
+
+        public HelperClasses.Command AddNumber
+        {
+            get
+            {
+                return new HelperClasses.Command(obj =>
+                {
+                    AddCug();
+                });
+            }
+        }
+
+
+        #endregion
+
+
+        /// <summary>
+        /// CONSTRUCTOR
+        /// </summary>
+        public CugViewModel()
+        {
+            loadHistory();
+        }
+    }
+}
