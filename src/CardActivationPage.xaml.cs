@@ -1,4 +1,4 @@
-using ZalvaZo.EncryptionService;
+using EncryptionService;
 using ZalvaZo.Models;
 using Newtonsoft.Json;
 using System;

@@ -23,6 +23,7 @@ namespace ZalvaZo.Views
             base.OnAppearing();
             Username.Text = Password.Text = "";
             Err.Text = App.LogNotice;
+            Err.IsVisible = true;
             Err.TextColor = Color.Green;
         }
         async void Login_Clicked(object sender, System.EventArgs e)

@@ -19,6 +19,7 @@ namespace ZalvaZo.Views
 		{
 			InitializeComponent();
             App.Display = MessageAlert;
+            App.RootPage = this;
             MasterBehavior = MasterBehavior.Popover;
             MenuPages.Add((int)MenuItemType.Browse, (NavigationPage)Detail);
             bal.Text = "...";

@@ -43,9 +43,9 @@ namespace ZalvaZo.Views
                     if (text.status== 1)
                     {
                         await DisplayAlert("Registration", text.response, "Ok");
+                        App.LogNotice = "Activation Successfull";
                         await Navigation.PushAsync(new LoginPage());
                         Result.TextColor = Color.Green;
-                        App.LogNotice = "Activation Successfull";
                         
                     }
                     else

@@ -4,6 +4,7 @@ using ZalvaZo.DependencyInjections;
 using ZalvaZo.Views;
 using Xamarin.Forms;
 using ZalvaZo.Local.Repositories;
+using ZalvaZo.Models;
 using Xamarin.Forms.Xaml;
 
 namespace ZalvaZo
@@ -25,7 +26,22 @@ namespace ZalvaZo
 
         internal static Action<string> Display { get; set; }
 
-        public static RootPage RootPage { get; set; }
+        public static MainPage RootPage { get; set; }
+
+        public static string Username { get; set; }
+        public static string Password { get; set; }
+        public static string Balance { get; set; }
+        public static int UserId { get; set; }
+        public static LoginRepository DbCon { get; } = new LoginRepository();
+        public static string LogNotice { get; set; }
+        public static string HomeNotice { get; set; }
+        public static Registration RegData { get; set; }
+        public static string SKey { get; set; }
+        public static string Ref { get; set; }
+        public static string Amount { get; set; }
+        public static Card AtmCard { get; set; }
+        public static string TxRef { get; set; }
+        public static string FlwRef { get; set; }
 
 
         public App()
@@ -33,7 +49,7 @@ namespace ZalvaZo
             InitializeComponent();
             Current.Properties["RememberMe"] = 0;
             Current.Properties["IsStillFirstTime"] = 1;
-            MainPage = new NavigationPage(new RootPage());
+            MainPage = new NavigationPage(new LoginPage());
         }
 
         protected override void OnStart()

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Net.Http;
 using Newtonsoft.Json;
 using ZalvaZo.Models;
@@ -6,7 +8,7 @@ using Xamarin.Forms;
 using SQLite;
 namespace ZalvaZo.ViewModels
 {
-    public class SupportViewModel : ViewModelBase
+    public class SupportViewModel : BaseViewModel
     {
 
         public SupportViewModel()
@@ -22,6 +24,8 @@ namespace ZalvaZo.ViewModels
                 IsBusy = false;
             });
         }
+        public ObservableCollection<Support> Supports { get; } = new ObservableCollection<Support>();
+        public List<string> Departments { get; } = new List<string> { "Accounts", "Technical", "General" };
         private bool _supportloading = false;
         public bool SupportLoading
         {

@@ -1,0 +1,23 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ZalvaZo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AboutPage : ContentPage
+    {
+        public AboutPage()
+        {
+            InitializeComponent();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                await App.RootPage.NavigateFromMenu(0);
+            });
+            return true;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace ZalvaZo.Custom
+{
+    public class EditorXF : Editor
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZalvaZo.Services
+{
+    public interface ICloseApplication
+    {
+        void closeApplication();
+    }
+}
