@@ -141,7 +141,8 @@ namespace PhoneStub
             while (DateTime.UtcNow < limit && quiet < 3)
             {
                 Thread.Sleep(50);
-                bool settled = main.Idle || (main.QueueEmpty && OnMain(() => alerts.Count > 0));
+                // An open alert holds the handler that waits for its answer.
+                bool settled = main.Idle || (main.QueueEmpty && main.Operations <= OnMain(() => alerts.Count));
                 quiet = settled ? quiet + 1 : 0;
             }
         }

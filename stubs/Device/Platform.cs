@@ -38,10 +38,13 @@ namespace PhoneStub
             Thread.Start();
         }
 
-        public bool Idle => Volatile.Read(ref queued) == 0 && Volatile.Read(ref operations) <= 0;
+        public bool Idle => Volatile.Read(ref queued) == 0 && Volatile.Read(ref operations) == 0;
 
         /// <summary>Forgets the async methods of an app that has been replaced.</summary>
         public void ForgetOperations() => Volatile.Write(ref operations, 0);
+
+        /// <summary>How many async void methods are running.</summary>
+        public int Operations => Volatile.Read(ref operations);
 
         public bool QueueEmpty => Volatile.Read(ref queued) == 0;
 

@@ -108,7 +108,7 @@ namespace WalletServer
                 ["send_sms.php"] = q => Signed(q, user => Sms(user, q)),
                 ["buywaec.php"] = q => Signed(q, user => Waec(user, q)),
                 ["cug_networks.php"] = q => Json(seed.CugNetworks),
-                ["cug_history.php"] = q => Signed(q, user => Json(new { status = 1, HistoryList = user.Cug, seed.CugMessage1, seed.CugMessage2, Pop = string.IsNullOrEmpty(seed.CugNotice) ? null : seed.CugNotice })),
+                ["cug_history.php"] = q => Signed(q, user => Json(new { status = 1, HistoryList = user.Cug, Message1 = seed.CugMessage1, Message2 = seed.CugMessage2, Pop = string.IsNullOrEmpty(seed.CugNotice) ? null : seed.CugNotice })),
                 ["process_cug.php"] = q => Signed(q, user => AddCug(user, q)),
                 ["send_support.php"] = q => Signed(q, user => SendSupport(user, q)),
                 ["dashboard_scroll_notice.php"] = q => seed.ScrollNotice ?? "",

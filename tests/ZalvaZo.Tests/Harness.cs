@@ -1,7 +1,8 @@
+extern alias server;
 using System;
 using System.IO;
 using PhoneStub;
-using WalletServer;
+using server::WalletServer;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -32,6 +33,8 @@ namespace ZalvaZo.Tests
         public static string Start()
         {
             Server.Wallet = new Wallet(SeedFile);
+            // A new launch has no notices yet.
+            App.HomeNotice = App.LogNotice = null;
             return Phone.Start();
         }
 

@@ -14,7 +14,7 @@ namespace ZalvaZo
 
         private static SQLiteConnection Open()
         {
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ZalvaZo.db3");
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "ZalvaZo.db3");
             var connection = new SQLiteConnection(path);
             connection.CreateTable<LogResult>();
             connection.CreateTable<History>();
