@@ -2,7 +2,6 @@
 // screen as text and hands the app a user's taps. Public, so that the tests drive the pages
 // through the same code.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -31,7 +30,7 @@ namespace PhoneStub
         public static Uri LastOpened { get; private set; }
 
         /// <summary>How long a command may take to settle.</summary>
-        public static TimeSpan SettleLimit { get; set; } = TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan SettleLimit = TimeSpan.FromSeconds(60);
 
         internal static void Quit() => OnQuit();
 
@@ -55,6 +54,7 @@ namespace PhoneStub
                 DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
                 DependencyService.RegisterSingleton<ICloseApplication>(new CloseApplication());
                 MessagingCenter.Subscribe<Page, AlertArguments>(alerts, Page.AlertSignalName, (page, args) => alerts.Add(args));
+                // The app calls RefreshState when its refresh after sleep or resume has ended.
                 App.RefreshState = connected => { refreshed.Set(); return Task.CompletedTask; };
             }
             OnMain(() =>
@@ -68,9 +68,7 @@ namespace PhoneStub
             shown = null;
             OnMain(() =>
             {
-                var app = new App();
-                Application.Current = app;
-                app.SendStart();
+                new App().SendStart();
             });
             return Settle();
         }
@@ -101,7 +99,7 @@ namespace PhoneStub
                     note = OnMain(() => Current<MasterDetailPage>(page => page.IsPresented = true, "there is no menu here"));
                     break;
                 case "back":
-                    OnMain(Back);
+                    note = OnMain(() => Application.Current.MainPage.SendBackButtonPressed() ? null : "nothing to go back to");
                     break;
                 case "yes":
                 case "no":
@@ -209,17 +207,6 @@ namespace PhoneStub
                 return otherwise;
             action(page);
             return null;
-        }
-
-        private static void Back()
-        {
-            var root = Application.Current.MainPage;
-            if (!root.SendBackButtonPressed())
-            {
-                var navigation = ShownPages().OfType<NavigationPage>().LastOrDefault();
-                if (navigation != null && navigation.StackDepth > 1)
-                    navigation.PopAsync();
-            }
         }
 
         private static string Answer(bool accept)

@@ -67,7 +67,8 @@ namespace WalletServer
         private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
         private readonly Seed seed;
         private readonly Dictionary<string, User> users;
-        private readonly Dictionary<string, (string Username, decimal Amount)> references = new Dictionary<string, (string, decimal)>();
+        /// <summary>The amount of each payment reference given out and not yet paid.</summary>
+        private readonly Dictionary<string, decimal> references = new Dictionary<string, decimal>();
         private readonly Dictionary<string, Func<NameValueCollection, string>> routes;
         private readonly object gate = new object();
 
@@ -287,7 +288,7 @@ namespace WalletServer
             if (string.IsNullOrEmpty(username) || !TryAmount(amountText, out var amount))
                 return Refuse("Enter a valid amount");
             var txRef = "ZZ-" + Convert.ToHexString(RandomNumberGenerator.GetBytes(8));
-            references[txRef] = (username, amount);
+            references[txRef] = amount;
             var encryption = new RavePaymentDataEncryption();
             var key = encryption.GetEncryptionKey(seed.PaymentSecretKey);
             return Ok(encryption.EncryptData(key, Json(new { txRef, amount = Money(amount) })));
@@ -295,7 +296,7 @@ namespace WalletServer
 
         private string StartCharge(NameValueCollection q)
         {
-            if (!references.TryGetValue(q["txref"] ?? "", out var reference) || !TryAmount(q["amount"], out var amount) || amount != reference.Amount)
+            if (!references.TryGetValue(q["txref"] ?? "", out var reference) || !TryAmount(q["amount"], out var amount) || amount != reference)
                 return Refuse("Unknown payment reference");
             try
             {
