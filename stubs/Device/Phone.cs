@@ -96,7 +96,14 @@ namespace PhoneStub
                     note = OnMain(() => Select(rest));
                     break;
                 case "menu":
-                    note = OnMain(() => Current<MasterDetailPage>(page => page.IsPresented = true, "there is no menu here"));
+                    note = OnMain(() =>
+                    {
+                        var master = ShownPages().OfType<MasterDetailPage>().LastOrDefault();
+                        if (master == null)
+                            return "there is no menu here";
+                        master.IsPresented = true;
+                        return null;
+                    });
                     break;
                 case "back":
                     note = OnMain(() => Application.Current.MainPage.SendBackButtonPressed() ? null : "nothing to go back to");
@@ -198,15 +205,6 @@ namespace PhoneStub
             shown = leaf;
             left?.SendDisappearing();
             leaf?.SendAppearing();
-        }
-
-        private static string Current<T>(Action<T> action, string otherwise) where T : Page
-        {
-            var page = ShownPages().OfType<T>().LastOrDefault();
-            if (page == null)
-                return otherwise;
-            action(page);
-            return null;
         }
 
         private static string Answer(bool accept)

@@ -306,11 +306,7 @@ namespace WalletServer
                 if (pin.Length != 4 || string.IsNullOrWhiteSpace(q["cardno"]))
                     return Refuse("Invalid card details");
             }
-            catch (FormatException)
-            {
-                return Refuse("Invalid card details");
-            }
-            catch (CryptographicException)
+            catch (Exception e) when (e is FormatException || e is CryptographicException)
             {
                 return Refuse("Invalid card details");
             }

@@ -43,10 +43,13 @@ namespace ZalvaZo.DependencyInjections
             }
         }
 
-        public async Task GetBonus()
+        /// <summary>Keeps what an endpoint answers in Application.Current.Properties under a name.</summary>
+        private async Task Keep(string name, string endpoint)
         {
-            Application.Current.Properties["Bonus"] = await Get("bonus.php");
+            Application.Current.Properties[name] = await Get(endpoint);
         }
+
+        public Task GetBonus() => Keep("Bonus", "bonus.php");
 
         /// <summary>
         /// Replaces the local History rows with the user's transactions and the Outbox rows with
@@ -65,25 +68,13 @@ namespace ZalvaZo.DependencyInjections
             });
         }
 
-        public async Task GetCugHistory()
-        {
-            Application.Current.Properties["CugHistory"] = await Get("cug_history.php");
-        }
+        public Task GetCugHistory() => Keep("CugHistory", "cug_history.php");
 
-        public async Task GetRequeryCode()
-        {
-            Application.Current.Properties["RequeryCode"] = await Get("requery_code.php");
-        }
+        public Task GetRequeryCode() => Keep("RequeryCode", "requery_code.php");
 
-        public async Task GetMyDataBundle()
-        {
-            Application.Current.Properties["MyDataBundle"] = await Get("data_bundle.php");
-        }
+        public Task GetMyDataBundle() => Keep("MyDataBundle", "data_bundle.php");
 
-        public async Task GetSupportPhone()
-        {
-            Application.Current.Properties["SupportPhone"] = await Get("support_phone.php");
-        }
+        public Task GetSupportPhone() => Keep("SupportPhone", "support_phone.php");
 
         /// <summary>
         /// Deletes the local History rows older than 30 days.

@@ -26,7 +26,8 @@ namespace EncryptionService
 
         public string EncryptData(string encryptionKey, string data)
         {
-            using (var encryptor = CreateTripleDes(encryptionKey).CreateEncryptor())
+            using (var tripleDes = CreateTripleDes(encryptionKey))
+            using (var encryptor = tripleDes.CreateEncryptor())
             {
                 var plain = Encoding.UTF8.GetBytes(data);
                 return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
@@ -35,7 +36,8 @@ namespace EncryptionService
 
         public string DecryptData(string encryptedData, string encryptionKey)
         {
-            using (var decryptor = CreateTripleDes(encryptionKey).CreateDecryptor())
+            using (var tripleDes = CreateTripleDes(encryptionKey))
+            using (var decryptor = tripleDes.CreateDecryptor())
             {
                 var cipher = Convert.FromBase64String(encryptedData);
                 return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(cipher, 0, cipher.Length));
