@@ -43,7 +43,6 @@ namespace ZalvaZo.Views
                         result.TextColor = Color.Green;
                         result.IsVisible = true;
 
-                        await Navigation.PushAsync(new LoginPage());
                         await DisplayAlert("", result1.response, "Cancel");
                         await Navigation.PushAsync(new LoginPage());
                     }

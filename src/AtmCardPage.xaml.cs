@@ -86,6 +86,7 @@ namespace ZalvaZo.Views
             {
                 Continue.IsEnabled = true;
                 Activity1.IsRunning = false;
+                client.Dispose();
             }
         }
     }

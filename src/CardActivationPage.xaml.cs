@@ -32,7 +32,8 @@ namespace ZalvaZo.Views
             };
 
             string param = string.Format("username={0}&password={1}&cardno={2}&amount={3}&txref={4}&post_data={5}&post_data1={6}",
-                App.Username, App.Password, CardNo.Text, App.Amount, App.Ref, encPin, dt);
+                Uri.EscapeDataString(App.Username ?? ""), Uri.EscapeDataString(App.Password ?? ""), Uri.EscapeDataString(CardNo.Text ?? ""),
+                Uri.EscapeDataString(App.Amount ?? ""), Uri.EscapeDataString(App.Ref ?? ""), Uri.EscapeDataString(encPin), Uri.EscapeDataString(dt));
             string url = "https://mobileapi.payments.example/rave_activate.php?" + param;
             var httpClient = new HttpClient();
             Activity1.IsRunning = true;
@@ -68,6 +69,7 @@ namespace ZalvaZo.Views
             {
                 await DisplayAlert("Connection err", "Something went wrong", "Cancel");
             }
+            httpClient.Dispose();
             Continue.IsEnabled = true;
             Activity1.IsRunning = false;
         }

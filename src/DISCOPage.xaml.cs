@@ -54,6 +54,7 @@ namespace ZalvaZo.Views
                     var result  = await response.Content.ReadAsStringAsync();
                     Distributor.ItemsSource = JsonConvert.DeserializeObject<List<string>>(result);
                     DISCO_Container.Opacity = 1;
+                    DISCO_Container.IsEnabled = true;
                 }
             }
             catch

@@ -67,8 +67,11 @@ namespace ZalvaZo.Views
             Activity1.IsRunning = false;
         }
 
+        string pricesNet;
+
         public async void loadPrices(string net)
         {
+            pricesNet = net;
             Amount.ItemsSource = null;
             Activity1.IsRunning = true;
             Buy_btn.IsEnabled = false;
@@ -82,7 +85,8 @@ namespace ZalvaZo.Views
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     string json1 = await response.Content.ReadAsStringAsync();
-                    Amount.ItemsSource = JsonConvert.DeserializeObject<List<string>>(json1);
+                    if (net == pricesNet)
+                        Amount.ItemsSource = JsonConvert.DeserializeObject<List<string>>(json1);
 
                 }
                 else

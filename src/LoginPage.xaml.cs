@@ -72,6 +72,7 @@ namespace ZalvaZo.Views
             {
                 await DisplayAlert("err", "Connection Error", "ok");
             }
+            httpc.Dispose();
             LogIndicator.IsRunning = false;
             Sign.IsEnabled = true;
             IsEnabled = true;

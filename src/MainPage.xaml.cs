@@ -117,12 +117,14 @@ namespace ZalvaZo.Views
                         await App.DbCon.SaveLoginAsync(logResult);
                         bal.Text = "Balance: N" + logResult.balance;
                         bal.Clicked -= Balance1_Clicked;
+                        bal.Clicked -= Balance_Clicked;
                         bal.Clicked += Balance_Clicked;
                     }
                     else
                     {
                         bal.Icon = "reload.png";
                         bal.Clicked -= Balance_Clicked;
+                        bal.Clicked -= Balance1_Clicked;
                         bal.Clicked += Balance1_Clicked;
                     }
                 }
@@ -130,6 +132,7 @@ namespace ZalvaZo.Views
                 {
                     bal.Icon = "reload.png";
                     bal.Clicked -= Balance_Clicked;
+                    bal.Clicked -= Balance1_Clicked;
                     bal.Clicked += Balance1_Clicked;
                 }
             }
@@ -137,8 +140,10 @@ namespace ZalvaZo.Views
             {
                 bal.Icon = "reload.png";
                 bal.Clicked -= Balance_Clicked;
+                bal.Clicked -= Balance1_Clicked;
                 bal.Clicked += Balance1_Clicked;
             }
+            httpclient.Dispose();
         }
         public async void Balance1()
         {
@@ -163,12 +168,14 @@ namespace ZalvaZo.Views
                         await App.DbCon.SaveLoginAsync(logResult);
                         bal.Text = "Balance: N" + logResult.balance;
                         bal.Clicked -= Balance1_Clicked;
+                        bal.Clicked -= Balance_Clicked;
                         bal.Clicked += Balance_Clicked;
                     }
                     else
                     {
                         bal.Icon = "reload.png";
                         bal.Clicked -= Balance_Clicked;
+                        bal.Clicked -= Balance1_Clicked;
                         bal.Clicked += Balance1_Clicked;
                     }
                 }
@@ -176,6 +183,7 @@ namespace ZalvaZo.Views
                 {
                     bal.Icon = "reload.png";
                     bal.Clicked -= Balance_Clicked;
+                    bal.Clicked -= Balance1_Clicked;
                     bal.Clicked += Balance1_Clicked;
                 }
 
@@ -184,8 +192,10 @@ namespace ZalvaZo.Views
             {
                 bal.Icon = "reload.png";
                 bal.Clicked -= Balance_Clicked;
+                bal.Clicked -= Balance1_Clicked;
                 bal.Clicked += Balance1_Clicked;
             }
+            httpclient.Dispose();
         }
     }
 }

@@ -52,6 +52,7 @@ namespace ZalvaZo.Views
             try
             {
                 HttpResponseMessage response = await client.GetAsync(sss);
+                response.EnsureSuccessStatusCode();
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
@@ -65,6 +66,12 @@ namespace ZalvaZo.Views
                     else if (processRequest != null && processRequest.status == 0)
                     {
                         Result.Text = processRequest.response;
+                        Result.TextColor = Color.Red;
+                        SendingIndicator.IsRunning = false;
+                    }
+                    else
+                    {
+                        Result.Text = "Something went Wrong";
                         Result.TextColor = Color.Red;
                         SendingIndicator.IsRunning = false;
                     }

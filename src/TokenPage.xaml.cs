@@ -59,6 +59,7 @@ namespace ZalvaZo.Views
             {
                 await DisplayAlert("Something went wrong", "Connection err ", "Cancel");
             }
+            client.Dispose();
             Proceed.IsEnabled = true;
             Activity1.IsRunning = false;
         }
@@ -102,6 +103,7 @@ namespace ZalvaZo.Views
             {
                 await DisplayAlert("Something went wrong", "Connection err ", "Cancel");
             }
+            client.Dispose();
 
             Resend.IsEnabled = true;
             Activity1.IsRunning = false;

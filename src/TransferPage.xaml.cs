@@ -43,6 +43,7 @@ namespace ZalvaZo.Views
             try
             {
                 HttpResponseMessage response = await client.GetAsync(url);
+                response.EnsureSuccessStatusCode();
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -63,6 +64,13 @@ namespace ZalvaZo.Views
                         ValidateIndicator.IsRunning = false;
                         Transfer_btn.IsVisible = false;
                     }
+                    else
+                    {
+                        Validate_lbl.Text = "Something went Wrong";
+                        Validate_lbl.TextColor = Color.Red;
+                        ValidateIndicator.IsRunning = false;
+                        Transfer_btn.IsVisible = false;
+                    }
                 }
             }
             catch
@@ -72,6 +80,7 @@ namespace ZalvaZo.Views
                 ValidateIndicator.IsRunning = false;
                 Transfer_btn.IsVisible = false;
             }
+            client.Dispose();
             Validate_btn.IsEnabled = true;
         }
 
@@ -89,6 +98,7 @@ namespace ZalvaZo.Views
             try
             {
                 HttpResponseMessage response = await client.GetAsync(url);
+                response.EnsureSuccessStatusCode();
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -107,6 +117,11 @@ namespace ZalvaZo.Views
                         Transfer_lbl.TextColor = Color.Red;
                         await DisplayAlert("Transfer", items.response, "OK");
                     }
+                    else
+                    {
+                        Transfer_lbl.Text = "Something went Wrong";
+                        Transfer_lbl.TextColor = Color.Red;
+                    }
                 }
             }
             catch
@@ -115,6 +130,7 @@ namespace ZalvaZo.Views
                 Transfer_lbl.TextColor = Color.Red;
                 await DisplayAlert("Transfer", "Connection Failed", "OK");
             }
+            client.Dispose();
             ValidateIndicator.IsRunning = false;
             Validate_btn.IsEnabled = true;
             Transfer_btn.IsEnabled = true;

@@ -121,7 +121,7 @@ namespace ZalvaZo.Views
 
         private async void Validate_btn_Clicked(object sender, EventArgs e)
         {
-            string serviceurl = "https://www.mobileapi.zenrirex.example/verifytvuser.php?provider=gotv&cardnumber=" + Uri.EscapeDataString(SmartCardNo.Text ?? "");
+            string serviceurl = "https://www.mobileapi.zenrirex.example/verifytvuser.php?provider=" + ((string)Cable.SelectedItem)?.ToLower() + "&cardnumber=" + Uri.EscapeDataString(SmartCardNo.Text ?? "");
             var httpClient = new HttpClient();
 
             Activity1.IsRunning = true;
@@ -139,6 +139,7 @@ namespace ZalvaZo.Views
                     {
                         Validate_lbl.Text = "Customer Name: " + result;
                         Validate_lbl.TextColor = Color.Green;
+                        Sub_btn.IsEnabled = true;
                     }
                     else
                     {
@@ -153,7 +154,6 @@ namespace ZalvaZo.Views
             }
 
             Validate_btn.IsEnabled = true;
-            Sub_btn.IsEnabled = true;
             Activity1.IsRunning = false;
         }
     }

@@ -60,6 +60,7 @@ namespace ZalvaZo.Views
                 Result.Text = "Err sending Notification";
                 Result.TextColor = Color.Red;
             }
+            httpClient.Dispose();
 
             Activate_Btn.IsEnabled = true;
             ActivationIndicator.IsRunning = false;

@@ -39,6 +39,7 @@ namespace ZalvaZo.Views
             try
             {
                 var result = await client.GetAsync(url_remote);
+                result.EnsureSuccessStatusCode();
 
                 if (result.StatusCode == HttpStatusCode.OK)
                 {
@@ -59,6 +60,11 @@ namespace ZalvaZo.Views
                         Withdraw_lbl.TextColor = Color.Red;
                         await DisplayAlert("Transfer", results.response, "OK");
                     }
+                    else
+                    {
+                        Withdraw_lbl.Text = "Something went Wrong";
+                        Withdraw_lbl.TextColor = Color.Red;
+                    }
                 }
             }
             catch
@@ -67,6 +73,7 @@ namespace ZalvaZo.Views
                 Withdraw_lbl.TextColor = Color.Red;
                 await DisplayAlert("Transfer", "Connection Failed", "OK");
             }
+            client.Dispose();
             ValidateIndicator.IsRunning = false;
             Withdraw_btn.IsEnabled = true;
         }

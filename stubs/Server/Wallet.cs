@@ -54,7 +54,10 @@ namespace WalletServer
         public string CugMessage2 { get; set; }
         public string CugNotice { get; set; }
         public List<string> Distributors { get; set; }
-        public Dictionary<string, string> Smartcards { get; set; }
+        /// <summary>The provider names of verifytvuser.php, in the order of the cable codes 01, 02, 03.</summary>
+        public List<string> CableProviders { get; set; }
+        /// <summary>The customer of each smartcard, by provider name.</summary>
+        public Dictionary<string, Dictionary<string, string>> Smartcards { get; set; }
         public Dictionary<string, Customer> Meters { get; set; }
         public string News { get; set; }
         public string ScrollNotice { get; set; }
@@ -102,7 +105,7 @@ namespace WalletServer
                 ["subscribedata.php"] = q => Signed(q, user => Data(user, q)),
                 ["cable_prices.php"] = q => Json(Labels(seed.CablePackages, q["cable"])),
                 ["subscribetv.php"] = q => Signed(q, user => Cable(user, q)),
-                ["verifytvuser.php"] = q => seed.Smartcards.GetValueOrDefault(q["cardnumber"] ?? "") ?? "",
+                ["verifytvuser.php"] = q => Smartcard(q["provider"], q["cardnumber"]) ?? "",
                 ["load_disco.php"] = q => Json(seed.Distributors),
                 ["verifyeuser.php"] = q => Meter(q["provider"], q["type"], q["meternumber"]) is Customer customer ? Ok(customer.Name + "\n" + customer.Address) : Json(new { status = 0, response = "" }),
                 ["subscribe_electricity.php"] = q => Signed(q, user => Electricity(user, q)),
@@ -301,8 +304,7 @@ namespace WalletServer
             try
             {
                 var encryption = new RavePaymentDataEncryption();
-                // Base64 has no spaces: a space is a '+' of a page that sends the pin unescaped.
-                var pin = encryption.DecryptData((q["post_data"] ?? "").Replace(' ', '+'), encryption.GetEncryptionKey(seed.PaymentSecretKey));
+                var pin = encryption.DecryptData(q["post_data"] ?? "", encryption.GetEncryptionKey(seed.PaymentSecretKey));
                 if (pin.Length != 4 || string.IsNullOrWhiteSpace(q["cardno"]))
                     return Refuse("Invalid card details");
             }
@@ -390,10 +392,15 @@ namespace WalletServer
             var package = Pick(seed.CablePackages.GetValueOrDefault(cable), q["amount"]);
             if (package == null)
                 return Refuse("Select a decoder and a package");
-            var customer = seed.Smartcards.GetValueOrDefault(q["smartcardno"] ?? "");
+            var customer = Smartcard(Pick(seed.CableProviders, cable), q["smartcardno"]);
             if (customer == null)
                 return Refuse("Unknown smartcard number");
             return Charge(user, package.Price, $"{package.Name} for {customer} ({q["smartcardno"]})");
+        }
+
+        private string Smartcard(string provider, string number)
+        {
+            return seed.Smartcards.GetValueOrDefault(provider ?? "")?.GetValueOrDefault(number ?? "");
         }
 
         /// <summary>The customer of a known meter, where the distributor sells that type (01 prepaid, 02 postpaid; the fourth sells prepaid only).</summary>

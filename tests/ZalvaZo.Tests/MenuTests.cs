@@ -138,6 +138,19 @@ namespace ZalvaZo.Tests
         [Fact]
         public void CugAddsANumberAsPending()
         {
+            Start();
+            SignIn();
+            Server.Stop();
+            try
+            {
+                Assert.Contains("alert: Failed to load, Check connection.", Do("menu", "select CUG"));
+                Assert.DoesNotContain("(busy)", Do("yes"));
+            }
+            finally
+            {
+                Server.Start();
+            }
+
             var screen = Open("CUG");
             Assert.Contains("picker Networks: (Select Network) {Mtn, Airtel, Glo}", screen);
             Assert.Contains("CUG numbers call each other at the group rate.", screen);

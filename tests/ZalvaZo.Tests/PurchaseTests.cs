@@ -39,8 +39,11 @@ namespace ZalvaZo.Tests
         public void CableValidatesTheSmartcardAndSubscribes()
         {
             Home();
-            Do("click tv.png", "pick Cable GOTv", "pick Package GOtv Max - N4850", "type SmartCardNo 1111111111");
-            Assert.Contains("Could not Validate (red)", Do("click Validate"));
+            Assert.Contains("Customer Name: Amaka Obi (green)", Do("click tv.png", "pick Cable DSTv", "type SmartCardNo 1023456780", "click Validate"));
+            Do("pick Cable GOTv", "pick Package GOtv Max - N4850", "type SmartCardNo 1111111111");
+            var screen = Do("click Validate");
+            Assert.Contains("Could not Validate (red)", screen);
+            Assert.Contains("[Subscribe] (disabled)", screen);
             Assert.Contains("Customer Name: Chinedu Eze (green)", Do("type SmartCardNo 7023456789", "click Validate"));
             Assert.Contains("alert: GOtv Max for Chinedu Eze (7023456789) successful. Balance: N45150", Do("click Subscribe"));
             Assert.Equal(45150, Wallet.BalanceOf("ada"));
@@ -75,6 +78,10 @@ namespace ZalvaZo.Tests
             Assert.Contains("2 WAEC pin(s) successful. Balance: N43000", screen);
             Assert.Matches(@"PIN \d{12} SERIAL WRN\d{9}\nPIN \d{12}", screen);
             Assert.Equal(43000, Wallet.BalanceOf("ada"));
+
+            // A password with '+' and '&' reaches the server as it was typed.
+            Home("chi", "chi+pass&3");
+            Assert.Contains("1 WAEC pin(s) successful. Balance: N6500", Do("click school_cap.png", "type Pins 1", "type Email chi@mail.example", "click Buy"));
         }
     }
 }

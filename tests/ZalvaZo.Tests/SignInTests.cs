@@ -46,6 +46,7 @@ namespace ZalvaZo.Tests
             Start();
             Do("click Sign up");
             Register("dee", "cy-pass");
+            // The pin 4321 encrypts to a pin block with a '+' in it.
             var card = new[] { "click Card", "type CardNo 5399000011112222", "type Mnth 09", "type Yr 29", "type Cvv 123", "type Pin 4321", "click Continue" };
             Assert.Contains("Payment not completed (red)", Do(card));
 

@@ -242,6 +242,8 @@ namespace ZalvaZo.ViewModels
             {
                 ProfileStatus = "Unable to load profile";
             }
+            client.Dispose();
+            Indicate = false;
             AOpacity = 1.0;
         }
 
@@ -278,6 +280,7 @@ namespace ZalvaZo.ViewModels
             {
                 ProfileStatus = "Err Updating Profile";
             }
+            client.Dispose();
             Indicate = false;
         }
 
@@ -320,6 +323,7 @@ namespace ZalvaZo.ViewModels
             {
                 LoginStatus = e.Message;
             }
+            client.Dispose();
             Indicate = false;
         }
 
@@ -356,6 +360,7 @@ namespace ZalvaZo.ViewModels
             {
                 TransferStatus = "Err Updating Transaction Password";
             }
+            client.Dispose();
             Indicate = false;
         }
 

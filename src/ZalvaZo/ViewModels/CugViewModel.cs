@@ -149,6 +149,8 @@ namespace ZalvaZo.ViewModels
             {
                 App.Display("Failed to load, Check connection." + e.Message);
             }
+            client.Dispose();
+            HistoryIsRunning = false;
         }
 
         public async void AddCug()
@@ -183,6 +185,7 @@ namespace ZalvaZo.ViewModels
             {
                 App.Display("Failed to load, Check connection." + e.Message);
             }
+            client.Dispose();
             HistoryIsRunning = false;
         }
 
@@ -206,6 +209,7 @@ namespace ZalvaZo.ViewModels
             {
                 App.Display("Failed to load Networks." + e.Message);
             }
+            client.Dispose();
             HistoryIsRunning = false;
         }
 
