@@ -13,10 +13,10 @@ namespace ZalvaZo.Views
             InitializeComponent();
             // Points the app-wide Display hook at this page, so messages sent to it appear as
             // alerts here. The newest instance of the page replaces any earlier one.
-            App.Display = loadCugHistory;
+            App.Display = MessageAlert;
         }
 
-        public async void loadCugHistory(string message)
+        public async void MessageAlert(string message)
         {
             await DisplayAlert("", message, "Ok");
         }

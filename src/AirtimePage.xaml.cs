@@ -22,11 +22,11 @@ namespace ZalvaZo.Views
             Network.Items.Add("9Mobile");
 
             ((MainPage)Application.Current.MainPage).Balance();
-            bbounce();
+            bounce();
         }
 
         // page bounce animation on load
-        public async void bbounce()
+        public async void bounce()
         {
             await this.ScaleTo(0.2, 250, Easing.BounceIn);
             await this.ScaleTo(0.5, 250, Easing.BounceOut);

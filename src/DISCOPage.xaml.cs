@@ -21,10 +21,10 @@ namespace ZalvaZo.Views
             Distributor.ItemsSource = new List<string>() { "Pls Select a Distributor" };
             loadDistributors();
             Sub_Btn.IsVisible = false;
-            bbounce();
+            bounce();
         }
 
-        public async void bbounce()
+        public async void bounce()
         {
             await this.ScaleTo(0.2, 250, Easing.BounceIn);
             await this.ScaleTo(0.5, 250, Easing.BounceOut);

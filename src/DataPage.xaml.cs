@@ -17,10 +17,10 @@ namespace ZalvaZo.Views
             InitializeComponent();
             Amount.ItemsSource = new List<String> { "Pls Select a Network" };
             loadProviders();
-            bbounce();
+            bounce();
         }
 
-        public async void bbounce() //bounce page animation
+        public async void bounce() //bounce page animation
         {
             await this.ScaleTo(0.2, 250, Easing.BounceIn);
             await this.ScaleTo(0.5, 250, Easing.BounceOut);

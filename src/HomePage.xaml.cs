@@ -23,7 +23,7 @@ namespace ZalvaZo.Views
             InitializeComponent();          
             // Not awaited: the entrance animation and the pop-up notice run while the constructor
             // finishes, and the alert waits until the scaling ends.
-            bbounce();
+            bounce();
             wv = new WebView()
             { HeightRequest=40,
                 Source = "https://mobileapi.topup.example/dashboard_scroll_notice.php"
@@ -62,7 +62,7 @@ namespace ZalvaZo.Views
                 }
             }
         }
-        public async void bbounce()
+        public async void bounce()
         {
             await this.ScaleTo(0.2, 250, Easing.BounceIn);
             await this.ScaleTo(0.5, 500, Easing.BounceOut);

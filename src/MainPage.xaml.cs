@@ -24,7 +24,7 @@ namespace ZalvaZo.Views
             MenuPages.Add((int)MenuItemType.Browse, (NavigationPage)Detail);
             bal.Text = "...";
             bal.Icon = "reload.png";
-            Balance1();
+            LoadBalance();
             bal.Clicked += Balance_Clicked;
 		}
         private async void Balance_Clicked(object sender, EventArgs e)
@@ -32,7 +32,7 @@ namespace ZalvaZo.Views
             await App.RootPage.NavigateFromMenu((int)MenuItemType.FundWallet);
         }
 
-        private void Balance1_Clicked(object sender, EventArgs e)
+        private void Reload_Clicked(object sender, EventArgs e)
         {
             Balance();
         }
@@ -116,7 +116,7 @@ namespace ZalvaZo.Views
                         logResult.password = EncryptionHelper.Encrypt(logResult.password);
                         await App.DbCon.SaveLoginAsync(logResult);
                         bal.Text = "Balance: N" + logResult.balance;
-                        bal.Clicked -= Balance1_Clicked;
+                        bal.Clicked -= Reload_Clicked;
                         bal.Clicked -= Balance_Clicked;
                         bal.Clicked += Balance_Clicked;
                     }
@@ -124,28 +124,28 @@ namespace ZalvaZo.Views
                     {
                         bal.Icon = "reload.png";
                         bal.Clicked -= Balance_Clicked;
-                        bal.Clicked -= Balance1_Clicked;
-                        bal.Clicked += Balance1_Clicked;
+                        bal.Clicked -= Reload_Clicked;
+                        bal.Clicked += Reload_Clicked;
                     }
                 }
                 else
                 {
                     bal.Icon = "reload.png";
                     bal.Clicked -= Balance_Clicked;
-                    bal.Clicked -= Balance1_Clicked;
-                    bal.Clicked += Balance1_Clicked;
+                    bal.Clicked -= Reload_Clicked;
+                    bal.Clicked += Reload_Clicked;
                 }
             }
             catch 
             {
                 bal.Icon = "reload.png";
                 bal.Clicked -= Balance_Clicked;
-                bal.Clicked -= Balance1_Clicked;
-                bal.Clicked += Balance1_Clicked;
+                bal.Clicked -= Reload_Clicked;
+                bal.Clicked += Reload_Clicked;
             }
             httpclient.Dispose();
         }
-        public async void Balance1()
+        public async void LoadBalance()
         {
             string formcontent = string.Format("username={0}&password={1}", Uri.EscapeDataString(App.Username ?? ""), Uri.EscapeDataString(App.Password ?? ""));
             string uri = "https://www.mobileapi.example/authenticatelogin.php?" + formcontent;
@@ -167,7 +167,7 @@ namespace ZalvaZo.Views
 
                         await App.DbCon.SaveLoginAsync(logResult);
                         bal.Text = "Balance: N" + logResult.balance;
-                        bal.Clicked -= Balance1_Clicked;
+                        bal.Clicked -= Reload_Clicked;
                         bal.Clicked -= Balance_Clicked;
                         bal.Clicked += Balance_Clicked;
                     }
@@ -175,16 +175,16 @@ namespace ZalvaZo.Views
                     {
                         bal.Icon = "reload.png";
                         bal.Clicked -= Balance_Clicked;
-                        bal.Clicked -= Balance1_Clicked;
-                        bal.Clicked += Balance1_Clicked;
+                        bal.Clicked -= Reload_Clicked;
+                        bal.Clicked += Reload_Clicked;
                     }
                 }
                 else
                 {
                     bal.Icon = "reload.png";
                     bal.Clicked -= Balance_Clicked;
-                    bal.Clicked -= Balance1_Clicked;
-                    bal.Clicked += Balance1_Clicked;
+                    bal.Clicked -= Reload_Clicked;
+                    bal.Clicked += Reload_Clicked;
                 }
 
             }
@@ -192,8 +192,8 @@ namespace ZalvaZo.Views
             {
                 bal.Icon = "reload.png";
                 bal.Clicked -= Balance_Clicked;
-                bal.Clicked -= Balance1_Clicked;
-                bal.Clicked += Balance1_Clicked;
+                bal.Clicked -= Reload_Clicked;
+                bal.Clicked += Reload_Clicked;
             }
             httpclient.Dispose();
         }

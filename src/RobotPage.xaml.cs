@@ -15,9 +15,9 @@ namespace ZalvaZo.Views
         public RobotPage()
         {
             InitializeComponent();
-            bbounce();
+            bounce();
         }
-        public async void bbounce()
+        public async void bounce()
         {
             await this.ScaleTo(0.2, 250, Easing.BounceIn);
             await this.ScaleTo(0.5, 250, Easing.BounceOut);

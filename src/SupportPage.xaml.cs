@@ -16,10 +16,10 @@ namespace ZalvaZo.Views
         public SupportPage()
         {
             InitializeComponent();
-            bbounce();
+            bounce();
         }
 
-        public async void bbounce()
+        public async void bounce()
         {
             await this.ScaleTo(0.2, 250, Easing.BounceIn);
             await this.ScaleTo(0.5, 250, Easing.BounceOut);

@@ -20,12 +20,12 @@ namespace ZalvaZo.Views
             Cable.ItemsSource = new List<string> { "DSTv", "GOTv", "Startimes" };
             Sub_btn.IsEnabled = false;
 
-            bbounce();
+            bounce();
         }
 
 
 
-        public async void bbounce()
+        public async void bounce()
         {
             await this.ScaleTo(0.2, 250, Easing.BounceIn);
             await this.ScaleTo(.5, 250, Easing.BounceOut);

@@ -59,12 +59,12 @@ namespace ZalvaZo
 
         protected override void OnSleep()
         {
-            Refersh();
+            Refresh();
         }
 
         protected override void OnResume()
         {
-            Refersh();
+            Refresh();
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace ZalvaZo
         /// so deleting old history comes after the CUG history has been fetched. Any exception ends
         /// the refresh silently, and RefreshState is then never called.
         /// </summary>
-        public void Refersh()
+        public void Refresh()
         {
             var manager = ViewModelManager.Instance();
             var task =

@@ -10,7 +10,7 @@ namespace ZalvaZo.DependencyInjections
 {
     /// <summary>
     /// Refreshes what the app keeps from its server, for the signed-in user, when the app sleeps
-    /// or resumes (App.Refersh).
+    /// or resumes (App.Refresh).
     /// </summary>
     public class ViewModelManager
     {
