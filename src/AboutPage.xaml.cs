@@ -1,3 +1,4 @@
+using ZalvaZo.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -15,7 +16,7 @@ namespace ZalvaZo.Views
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                await App.RootPage.NavigateFromMenu(0);
+                await App.RootPage.NavigateFromMenu((int)MenuItemType.Home);
             });
             return true;
         }

@@ -1,4 +1,5 @@
 using System;
+using ZalvaZo.Models;
 using ZalvaZo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -35,7 +36,7 @@ namespace ZalvaZo.Views
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                await App.RootPage.NavigateFromMenu(0);
+                await App.RootPage.NavigateFromMenu((int)MenuItemType.Home);
             });
 
             return true;

@@ -25,7 +25,7 @@ namespace ZalvaZo.Views
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                await App.RootPage.NavigateFromMenu(0);
+                await App.RootPage.NavigateFromMenu((int)MenuItemType.Home);
             });
 
             return true;

@@ -20,7 +20,7 @@ namespace ZalvaZo.Views
         protected override bool OnBackButtonPressed()
         {
             Device.BeginInvokeOnMainThread(async () => {
-                await App.RootPage.NavigateFromMenu(0);
+                await App.RootPage.NavigateFromMenu((int)MenuItemType.Home);
             });
 
             return true;
