@@ -17,11 +17,11 @@ namespace ZalvaZo.ViewModels
         public string _mobileNumber;
         public string _message1;
         public Color _messageColor;
-        public string _password;
+        public string _tPassword;
         public string _message2;
         public string _network;
         public List<string> _networks;
-        public bool _isRunning;
+        public bool _historyIsRunning;
 
         public List<Cug> CugHistory
         {
@@ -69,11 +69,11 @@ namespace ZalvaZo.ViewModels
 
         public string TPassword
         {
-            get => _password; set
+            get => _tPassword; set
             {
-                if (_password != value)
+                if (_tPassword != value)
                 {
-                    this.SetProperty(ref _password, value, nameof(TPassword));
+                    this.SetProperty(ref _tPassword, value, nameof(TPassword));
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace ZalvaZo.ViewModels
             }
         }
 
-        public bool HistoryIsRunning { get => _isRunning; set { if (_isRunning != value) { this.SetProperty(ref _isRunning, value, nameof(HistoryIsRunning)); } } }
+        public bool HistoryIsRunning { get => _historyIsRunning; set { if (_historyIsRunning != value) { this.SetProperty(ref _historyIsRunning, value, nameof(HistoryIsRunning)); } } }
 
         #endregion
 
