@@ -20,27 +20,27 @@ namespace ZalvaZo.Views
         private async void LoadData(object sender, EventArgs e)
         {
             IsBusy = true;
-            string Params = string.Format("username={0}&password={1}",
+            string parameters = string.Format("username={0}&password={1}",
                Uri.EscapeDataString(App.Username ?? string.Empty),
                Uri.EscapeDataString(App.Password ?? string.Empty));
-            string URL = "https://www.mobileapi.example/loadprofile.php?" + Params;
+            string url = "https://www.mobileapi.example/loadprofile.php?" + parameters;
 
             HttpClient client = new HttpClient();
             try
             {
-                HttpResponseMessage response = await client.GetAsync(URL);
+                HttpResponseMessage response = await client.GetAsync(url);
 
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
                     string content = await response.Content.ReadAsStringAsync();
-                    Profile pf = JsonConvert.DeserializeObject<Profile>(content);
+                    Profile profile = JsonConvert.DeserializeObject<Profile>(content);
 
-                    Username.Text = pf.Username;
-                    Firstname.Text = pf.Firstname;
-                    Lastname.Text = pf.Lastname;
-                    Phone.Text = pf.Phone;
-                    Email.Text = pf.Email;
+                    Username.Text = profile.Username;
+                    Firstname.Text = profile.Firstname;
+                    Lastname.Text = profile.Lastname;
+                    Phone.Text = profile.Phone;
+                    Email.Text = profile.Email;
                 }
             }
             catch

@@ -42,12 +42,12 @@ namespace ZalvaZo.Views
 
             string url = "https://www.mobileapi.topupvendor.example/recharge2.php?" + postData;
 
-            var shttp = new HttpClient();
+            var client = new HttpClient();
             Activity1.IsRunning = true;
             Buy_btn.IsEnabled = false;
 
             try{
-                var response = await shttp.GetAsync(url);
+                var response = await client.GetAsync(url);
                 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {

@@ -25,9 +25,9 @@ namespace ZalvaZo.Views
 
             // Each value is percent-escaped so a comma, space or & stays inside its field: "a&b"
             // is sent as "a%26b". Null fields are sent empty.
-            string bulksmsurl = "username=" + Uri.EscapeDataString(App.Username ?? "") + "&password=" + Uri.EscapeDataString(App.Password ?? "") + "&sender=" + Uri.EscapeDataString(Sender.Text ?? "") + "&message=" + Uri.EscapeDataString(Message.Text ?? "") + "&mobilenumber=" + Uri.EscapeDataString(Mobilenumber.Text ?? ""); 
+            string parameters = "username=" + Uri.EscapeDataString(App.Username ?? "") + "&password=" + Uri.EscapeDataString(App.Password ?? "") + "&sender=" + Uri.EscapeDataString(Sender.Text ?? "") + "&message=" + Uri.EscapeDataString(Message.Text ?? "") + "&mobilenumber=" + Uri.EscapeDataString(Mobilenumber.Text ?? ""); 
 
-            string url = "https://www.mobileapi.smsgateway.example/send_sms.php?" + bulksmsurl;
+            string url = "https://www.mobileapi.smsgateway.example/send_sms.php?" + parameters;
 
             var client = new HttpClient();
            

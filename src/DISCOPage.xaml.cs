@@ -88,13 +88,13 @@ namespace ZalvaZo.Views
         private async  void Sub_Btn_Clicked(object sender, EventArgs e)
         {
 
-            var o = Distributor.SelectedIndex + 1;
-            var p = Package.SelectedIndex + 1;
+            var provider = Distributor.SelectedIndex + 1;
+            var package = Package.SelectedIndex + 1;
 
-            string tt = String.Format("username={0}&password={1}&provider={2}&package={3}&amount={4}&meterno={5}&cnum={6}",
-                Escape(App.Username), Escape(App.Password), "0" + o, "0"+p, Escape(Amount.Text), Escape(Meter_No.Text), Escape(Phone.Text));
+            string parameters = String.Format("username={0}&password={1}&provider={2}&package={3}&amount={4}&meterno={5}&cnum={6}",
+                Escape(App.Username), Escape(App.Password), "0" + provider, "0"+package, Escape(Amount.Text), Escape(Meter_No.Text), Escape(Phone.Text));
 
-            var url = "https://mobileapi.payprovider.example/subscribe_electricity.php?" + tt;
+            var url = "https://mobileapi.payprovider.example/subscribe_electricity.php?" + parameters;
 
 
             HttpClient client = new HttpClient();
@@ -144,9 +144,9 @@ namespace ZalvaZo.Views
 
 
 
-             var o = Distributor.SelectedIndex + 1;
-            var p = Package.SelectedIndex + 1;
-            var url = String.Format("https://mobileapi.payprovider.example/verifyeuser.php?provider={0}&type={1}&meternumber={2}", "0"+o, "0" + p, Escape(Meter_No.Text));
+             var provider = Distributor.SelectedIndex + 1;
+            var package = Package.SelectedIndex + 1;
+            var url = String.Format("https://mobileapi.payprovider.example/verifyeuser.php?provider={0}&type={1}&meternumber={2}", "0"+provider, "0" + package, Escape(Meter_No.Text));
 
 
             HttpClient client = new HttpClient();

@@ -33,17 +33,17 @@ namespace ZalvaZo.Views
             Buy_btn.IsEnabled = false;
             Data_Container.IsEnabled = false;
             Data_Container.Opacity = 0.5;
-            HttpClient Api = new HttpClient();
+            HttpClient client = new HttpClient();
 
             try
             {
                 string url = $"https://api.topup-service.example/list_data_providers.php";
-                HttpResponseMessage response = await Api.GetAsync(url);
+                HttpResponseMessage response = await client.GetAsync(url);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string json1 = await response.Content.ReadAsStringAsync();
-                    Network.ItemsSource = JsonConvert.DeserializeObject<List<string>>(json1);
+                    string json = await response.Content.ReadAsStringAsync();
+                    Network.ItemsSource = JsonConvert.DeserializeObject<List<string>>(json);
                     Buy_btn.IsEnabled = true;
 
                     Data_Container.IsEnabled = true;
@@ -52,8 +52,8 @@ namespace ZalvaZo.Views
                 else
                 {
                     await Task.Delay(2500);
-                    string json1 = await response.Content.ReadAsStringAsync();
-                    Network.ItemsSource = JsonConvert.DeserializeObject<List<string>>(json1);
+                    string json = await response.Content.ReadAsStringAsync();
+                    Network.ItemsSource = JsonConvert.DeserializeObject<List<string>>(json);
                     Data_Container.IsEnabled = true;
                     Data_Container.Opacity = 1;
                 }
@@ -76,17 +76,17 @@ namespace ZalvaZo.Views
             Activity1.IsRunning = true;
             Buy_btn.IsEnabled = false;
 
-            HttpClient Api = new HttpClient();
+            HttpClient client = new HttpClient();
 
 
             try
             {
-                HttpResponseMessage response = await Api.GetAsync($"https://api.topup-service.example/data_prices.php?net=" + net);
+                HttpResponseMessage response = await client.GetAsync($"https://api.topup-service.example/data_prices.php?net=" + net);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    string json1 = await response.Content.ReadAsStringAsync();
+                    string json = await response.Content.ReadAsStringAsync();
                     if (net == pricesNet)
-                        Amount.ItemsSource = JsonConvert.DeserializeObject<List<string>>(json1);
+                        Amount.ItemsSource = JsonConvert.DeserializeObject<List<string>>(json);
 
                 }
                 else
@@ -113,17 +113,17 @@ namespace ZalvaZo.Views
             string payload = "username=" + Uri.EscapeDataString(App.Username ?? "") + "&password=" + Uri.EscapeDataString(App.Password ?? "") + "&amount=" + (Amount.SelectedIndex + 1) + "&network=" +
                 (Network.SelectedIndex + 1) + "&mobilenumber=" + Uri.EscapeDataString(MobileNumber.Text ?? "");
             string url = "https://api.topup-service.example/subscribedata.php?" + payload;
-            HttpClient Api = new HttpClient();
+            HttpClient client = new HttpClient();
             Activity1.IsRunning = true;
             Buy_btn.IsEnabled = false;
             try
             {
-                HttpResponseMessage response = await Api.GetAsync(url);
+                HttpResponseMessage response = await client.GetAsync(url);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string json1 = await response.Content.ReadAsStringAsync();
-                    var rs = JsonConvert.DeserializeObject<LogResult>(json1);
+                    string json = await response.Content.ReadAsStringAsync();
+                    var rs = JsonConvert.DeserializeObject<LogResult>(json);
                     result.Text = rs.response;
                     if (rs.status == 1)
                     {

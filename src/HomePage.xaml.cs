@@ -16,7 +16,7 @@ namespace ZalvaZo.Views
         /// addScroll confirms the same URL returns enough text, so an empty notice never takes up
         /// space.
         /// </summary>
-        private WebView wv;
+        private WebView noticeView;
         private MainPage RootPage => Application.Current.MainPage as MainPage;
         public HomePage()
         {
@@ -24,7 +24,7 @@ namespace ZalvaZo.Views
             // Not awaited: the entrance animation and the pop-up notice run while the constructor
             // finishes, and the alert waits until the scaling ends.
             bounce();
-            wv = new WebView()
+            noticeView = new WebView()
             { HeightRequest=40,
                 Source = "https://mobileapi.topup.example/dashboard_scroll_notice.php"
             };
@@ -37,20 +37,20 @@ namespace ZalvaZo.Views
         public async void addScroll()
         {
             await Task.Delay(2000);    
-        using(HttpClient hc=new HttpClient())
+        using(HttpClient client=new HttpClient())
             {
                 try
                 {
-                    var resp = await hc.GetAsync("https://mobileapi.topup.example/dashboard_scroll_notice.php");
-                    if (resp.StatusCode == HttpStatusCode.OK)
+                    var response = await client.GetAsync("https://mobileapi.topup.example/dashboard_scroll_notice.php");
+                    if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        var mes = await resp.Content.ReadAsStringAsync();
-                        if (mes != null)
+                        var notice = await response.Content.ReadAsStringAsync();
+                        if (notice != null)
                         {
                             // Responses of five characters or fewer count as no notice.
-                            if (mes.Length > 5)
+                            if (notice.Length > 5)
                             {
-                                DashboardScroll.Children.Add(wv);
+                                DashboardScroll.Children.Add(noticeView);
                                 DashboardScroll.IsVisible = true;
                             }
                         }

@@ -32,31 +32,31 @@ namespace ZalvaZo.Views
             Sign.IsEnabled = false;
             IsEnabled = false;
             var data = $"username={Uri.EscapeDataString(Username.Text ?? "")}&password={Uri.EscapeDataString(Password.Text ?? "")}";
-            var req = $"https://www.mobileapi.zenrirex.example/authenticatelogin.php?{data}";
-            var httpc = new HttpClient();
+            var url = $"https://www.mobileapi.zenrirex.example/authenticatelogin.php?{data}";
+            var client = new HttpClient();
             try
             {
-                var response = await httpc.GetAsync(req);
+                var response = await client.GetAsync(url);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    var r = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
-                    if (r != null && r.status == 1)
+                    var logResult = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
+                    if (logResult != null && logResult.status == 1)
                     {
-                        App.Username = r.username;
-                        App.Balance = r.balance;
+                        App.Username = logResult.username;
+                        App.Balance = logResult.balance;
                         App.Password = Password.Text;
-                        r.password = EncryptionHelper.Encrypt(r.password);
-                        await App.DbCon.SaveLoginAsync(r);
+                        logResult.password = EncryptionHelper.Encrypt(logResult.password);
+                        await App.DbCon.SaveLoginAsync(logResult);
                         LogIndicator.IsRunning = false;
                         App.LogNotice = "";
                         Application.Current.MainPage = new MainPage();
                     }
                     else
                     {
-                        if(r != null && r.status == 0)
+                        if(logResult != null && logResult.status == 0)
                         {
-                            Err.Text = r.response;
+                            Err.Text = logResult.response;
                             Err.IsVisible = true;
                             Err.TextColor = Color.Red;
                         }
@@ -72,7 +72,7 @@ namespace ZalvaZo.Views
             {
                 await DisplayAlert("err", "Connection Error", "ok");
             }
-            httpc.Dispose();
+            client.Dispose();
             LogIndicator.IsRunning = false;
             Sign.IsEnabled = true;
             IsEnabled = true;

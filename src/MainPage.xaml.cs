@@ -85,8 +85,8 @@ namespace ZalvaZo.Views
             }
             else
             {
-                bool b = await DisplayAlert("Logout", "Do you really want to Logout?", "Yes", "No");
-                if (b)
+                bool logout = await DisplayAlert("Logout", "Do you really want to Logout?", "Yes", "No");
+                if (logout)
                 {
                     App.DbCon.DropLogin();
                     Application.Current.MainPage = new NavigationPage(new LoginPage());

@@ -27,16 +27,16 @@ namespace ZalvaZo.Views
         {
             SendingIndicator.IsRunning = true;
             Send_btn.IsEnabled = false;
-            string pars = string.Format("username={0}&password={1}&depositor={2}&dateofpayment={3}&teller={4}&amount={5}", Uri.EscapeDataString(App.Username ?? ""), Uri.EscapeDataString(App.Password ?? ""), Uri.EscapeDataString(Depositor.Text ?? ""), Uri.EscapeDataString(DatePaid.Date.ToString("yyyy/MM/dd")), Uri.EscapeDataString(Description.Text ?? ""), Uri.EscapeDataString(Amount.Text ?? ""));
-            string save_url = "https://mobileapi.payments.example/robot.php?" + pars;
+            string parameters = string.Format("username={0}&password={1}&depositor={2}&dateofpayment={3}&teller={4}&amount={5}", Uri.EscapeDataString(App.Username ?? ""), Uri.EscapeDataString(App.Password ?? ""), Uri.EscapeDataString(Depositor.Text ?? ""), Uri.EscapeDataString(DatePaid.Date.ToString("yyyy/MM/dd")), Uri.EscapeDataString(Description.Text ?? ""), Uri.EscapeDataString(Amount.Text ?? ""));
+            string url = "https://mobileapi.payments.example/robot.php?" + parameters;
             HttpClient client = new HttpClient();
             try
             {
-                HttpResponseMessage save_response = await client.GetAsync(save_url);
-                if (save_response.StatusCode == HttpStatusCode.OK)
+                HttpResponseMessage response = await client.GetAsync(url);
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    LogResult mylog = JsonConvert.DeserializeObject<LogResult>(await save_response.Content.ReadAsStringAsync());
+                    LogResult mylog = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
                     if (mylog.status == 1)
                     {
                         Result.Text = mylog.response;

@@ -35,7 +35,7 @@ namespace ZalvaZo.Views
             return true;
         }
 
-        private static string Enc(object value)
+        private static string Encode(object value)
         {
             return Uri.EscapeDataString(value?.ToString() ?? "");
         }
@@ -46,12 +46,12 @@ namespace ZalvaZo.Views
             Send_btn.IsEnabled = false;
             Result.Text = "Sending...";
             Result.TextColor = Color.Green;
-            string gg = $@"username={Enc(App.Username)}&password={Enc(App.Password)}&heading={Enc(Subject.Text)}&message={Enc(Body.Text)}&department={Enc(Department.SelectedItem)}";
-            string sss = @"https://www.mobileapi.example/send_support.php?" + gg;
+            string parameters = $@"username={Encode(App.Username)}&password={Encode(App.Password)}&heading={Encode(Subject.Text)}&message={Encode(Body.Text)}&department={Encode(Department.SelectedItem)}";
+            string url = @"https://www.mobileapi.example/send_support.php?" + parameters;
             var client = new HttpClient();
             try
             {
-                HttpResponseMessage response = await client.GetAsync(sss);
+                HttpResponseMessage response = await client.GetAsync(url);
                 response.EnsureSuccessStatusCode();
                 if (response.StatusCode == HttpStatusCode.OK)
                 {

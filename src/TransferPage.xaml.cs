@@ -49,17 +49,17 @@ namespace ZalvaZo.Views
                 {
                     await Task.Delay(2500);
 
-                    var items = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
-                    if (items != null && items.status == 1)
+                    var logResult = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
+                    if (logResult != null && logResult.status == 1)
                     {
-                        Validate_lbl.Text = items.response;
+                        Validate_lbl.Text = logResult.response;
                         Validate_lbl.TextColor = Color.Green;
                         ValidateIndicator.IsRunning = false;
                         Transfer_btn.IsVisible = true;
                     }
-                    else if (items != null && items.status == 0)
+                    else if (logResult != null && logResult.status == 0)
                     {
-                        Validate_lbl.Text = items.response;
+                        Validate_lbl.Text = logResult.response;
                         Validate_lbl.TextColor = Color.Red;
                         ValidateIndicator.IsRunning = false;
                         Transfer_btn.IsVisible = false;
@@ -104,18 +104,18 @@ namespace ZalvaZo.Views
                 {
                     await Task.Delay(2500);
 
-                    var items = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
-                    if (items != null && items.status == 1)
+                    var logResult = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
+                    if (logResult != null && logResult.status == 1)
                     {
-                        Transfer_lbl.Text = items.response;
+                        Transfer_lbl.Text = logResult.response;
                         Transfer_lbl.TextColor = Color.Green;
-                        await DisplayAlert("Transfer", items.response, "OK");
+                        await DisplayAlert("Transfer", logResult.response, "OK");
                     }
-                    else if (items != null && items.status == 0)
+                    else if (logResult != null && logResult.status == 0)
                     {
-                        Transfer_lbl.Text = items.response;
+                        Transfer_lbl.Text = logResult.response;
                         Transfer_lbl.TextColor = Color.Red;
-                        await DisplayAlert("Transfer", items.response, "OK");
+                        await DisplayAlert("Transfer", logResult.response, "OK");
                     }
                     else
                     {

@@ -26,8 +26,8 @@ namespace ZalvaZo.Views
 
         private async void Waec_btn_Clicked(object sender, EventArgs e)
         {
-            var Parameters = string.Format("username={0}&password={1}&pins={2}&email={3}", Uri.EscapeDataString(Username ?? ""), Uri.EscapeDataString(Password ?? ""), Uri.EscapeDataString(Pins.Text ?? ""), Uri.EscapeDataString(Email.Text ?? ""));
-            var reqUri = "https://www.mobileapi.vendor.example/buywaec.php?" + Parameters;
+            var parameters = string.Format("username={0}&password={1}&pins={2}&email={3}", Uri.EscapeDataString(Username ?? ""), Uri.EscapeDataString(Password ?? ""), Uri.EscapeDataString(Pins.Text ?? ""), Uri.EscapeDataString(Email.Text ?? ""));
+            var reqUri = "https://www.mobileapi.vendor.example/buywaec.php?" + parameters;
 
             HttpClient client = new HttpClient();
             Activity1.IsRunning = true;

@@ -114,10 +114,10 @@ namespace ZalvaZo
                     });
             // Runs whether the work succeeded or failed, so the manager is always released once
             // the refresh ends.
-            task.ContinueWith((clean) =>
+            task.ContinueWith((refresh) =>
                 {
-                    if (clean != null)
-                        clean.Dispose();
+                    if (refresh != null)
+                        refresh.Dispose();
 
                     if (manager != null)
                         manager.Dispose(false);
