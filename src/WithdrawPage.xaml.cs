@@ -32,33 +32,33 @@ namespace ZalvaZo.Views
             Withdraw_btn.IsEnabled = false;
             Withdraw_lbl.Text = "Processing...";
 
-            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&tpsd=" + Encode(Transaction_Psd.Text) + "&amount=" + Encode(Amount.Text);
-            string url_remote = "https://www.mobileapi.walletservice.example/submitwithdrawal.php?" + memberAuth;
+            string parameters = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&tpsd=" + Encode(Transaction_Psd.Text) + "&amount=" + Encode(Amount.Text);
+            string url = "https://www.mobileapi.walletservice.example/submitwithdrawal.php?" + parameters;
             var client = new HttpClient();
             
             try
             {
-                var result = await client.GetAsync(url_remote);
-                result.EnsureSuccessStatusCode();
+                var response = await client.GetAsync(url);
+                response.EnsureSuccessStatusCode();
 
-                if (result.StatusCode == HttpStatusCode.OK)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string response = await result.Content.ReadAsStringAsync();
-                    var results = JsonConvert.DeserializeObject<LogResult>(response);
+                    string json = await response.Content.ReadAsStringAsync();
+                    var logResult = JsonConvert.DeserializeObject<LogResult>(json);
 
-                    if (results != null && results.status == 1)
+                    if (logResult != null && logResult.status == 1)
                     {
 
-                        Withdraw_lbl.Text = results.response;
+                        Withdraw_lbl.Text = logResult.response;
                         Withdraw_lbl.TextColor = Color.Green;
-                        await DisplayAlert("Withdraw", results.response, "OK");
+                        await DisplayAlert("Withdraw", logResult.response, "OK");
                     }
-                    else if (results != null && results.status == 0)
+                    else if (logResult != null && logResult.status == 0)
                     {
-                        Withdraw_lbl.Text = results.response;
+                        Withdraw_lbl.Text = logResult.response;
                         Withdraw_lbl.TextColor = Color.Red;
-                        await DisplayAlert("Transfer", results.response, "OK");
+                        await DisplayAlert("Transfer", logResult.response, "OK");
                     }
                     else
                     {

@@ -215,26 +215,26 @@ namespace ZalvaZo.ViewModels
         {
             Indicate = true;
             AOpacity = 0.5;
-            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password);
-            string url_remote = "https://www.mobileapi.walletservice.example/loadprofile.php?" + memberAuth;
+            string parameters = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password);
+            string url = "https://www.mobileapi.walletservice.example/loadprofile.php?" + parameters;
             var client = new HttpClient();
 
             try
             {
-                var result = await client.GetAsync(url_remote);
+                var response = await client.GetAsync(url);
 
-                if (result.StatusCode == HttpStatusCode.OK)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string response = await result.Content.ReadAsStringAsync();
-                    var results = JsonConvert.DeserializeObject<Profile>(response);
+                    string json = await response.Content.ReadAsStringAsync();
+                    var profile = JsonConvert.DeserializeObject<Profile>(json);
 
-                    Username = results.Username;
-                    Firstname = results.Firstname;
-                    Lastname = results.Lastname;
-                    Phone = results.Phone;
-                    Email = results.Email;
-                    ProfileStatus = results.Response;
+                    Username = profile.Username;
+                    Firstname = profile.Firstname;
+                    Lastname = profile.Lastname;
+                    Phone = profile.Phone;
+                    Email = profile.Email;
+                    ProfileStatus = profile.Response;
                     Indicate = false;
                 }
             }
@@ -252,27 +252,27 @@ namespace ZalvaZo.ViewModels
             ProfileStatus = "Updating...";
             Indicate = true;
 
-            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&action=user&firstname=" + Encode(Firstname) + "&lastname=" + Encode(Lastname);
-            string url_remote = "https://www.mobileapi.walletservice.example/account.php?" + memberAuth;
+            string parameters = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&action=user&firstname=" + Encode(Firstname) + "&lastname=" + Encode(Lastname);
+            string url = "https://www.mobileapi.walletservice.example/account.php?" + parameters;
             var client = new HttpClient();
 
             try
             {
-                var result = await client.GetAsync(url_remote);
+                var response = await client.GetAsync(url);
 
-                if (result.StatusCode == HttpStatusCode.OK)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string response = await result.Content.ReadAsStringAsync();
-                    var results = JsonConvert.DeserializeObject<LogResult>(response);
+                    string json = await response.Content.ReadAsStringAsync();
+                    var logResult = JsonConvert.DeserializeObject<LogResult>(json);
 
-                    if (results.status == 1)
+                    if (logResult.status == 1)
                     {
                         ProfileStatus = "Profile Updated Successfully";
                     }
                     else
                     {
-                        ProfileStatus = results.response;
+                        ProfileStatus = logResult.response;
                     }
                 }
             }
@@ -289,33 +289,33 @@ namespace ZalvaZo.ViewModels
             LoginStatus = "Updating...";
             Indicate = true;
 
-            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&action=password&new_password=" + Encode(NewPassword) + "&old_password=" + Encode(CurrentPassword) + "&password_confirm=" + Encode(ConfirmPassword);
-            string url_remote = "https://www.mobileapi.walletservice.example/account.php?" + memberAuth;
+            string parameters = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&action=password&new_password=" + Encode(NewPassword) + "&old_password=" + Encode(CurrentPassword) + "&password_confirm=" + Encode(ConfirmPassword);
+            string url = "https://www.mobileapi.walletservice.example/account.php?" + parameters;
             var client = new HttpClient();
 
             try
             {
-                var result = await client.GetAsync(url_remote);
+                var response = await client.GetAsync(url);
 
-                if (result.StatusCode == HttpStatusCode.OK)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string response = await result.Content.ReadAsStringAsync();
-                    var results = JsonConvert.DeserializeObject<LogResult>(response);
+                    string json = await response.Content.ReadAsStringAsync();
+                    var logResult = JsonConvert.DeserializeObject<LogResult>(json);
 
-                    if (results.status == 1)
+                    if (logResult.status == 1)
                     {
-                        results.username = App.Username;
-                        results.balance = App.Balance;
+                        logResult.username = App.Username;
+                        logResult.balance = App.Balance;
                         App.Password = NewPassword;
-                        results.id = 1;
-                        results.password = EncryptionHelper.Encrypt(NewPassword);
-                        await App.DbCon.SaveLoginAsync(results);
+                        logResult.id = 1;
+                        logResult.password = EncryptionHelper.Encrypt(NewPassword);
+                        await App.DbCon.SaveLoginAsync(logResult);
                         LoginStatus = "Password Updated Successfully";
                     }
                     else
                     {
-                        LoginStatus = results.response;
+                        LoginStatus = logResult.response;
                     }
                 }
             }
@@ -332,27 +332,27 @@ namespace ZalvaZo.ViewModels
             TransferStatus = "Updating...";
             Indicate = true;
 
-            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&action=transfer&new_tpassword=" + Encode(NewTPassword) + "&old_tpassword=" + Encode(CurrentTPassword) + "&tpassword_confirm=" + Encode(ConfirmTPassword);
-            string url_remote = "https://www.mobileapi.walletservice.example/account.php?" + memberAuth;
+            string parameters = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&action=transfer&new_tpassword=" + Encode(NewTPassword) + "&old_tpassword=" + Encode(CurrentTPassword) + "&tpassword_confirm=" + Encode(ConfirmTPassword);
+            string url = "https://www.mobileapi.walletservice.example/account.php?" + parameters;
             var client = new HttpClient();
 
             try
             {
-                var result = await client.GetAsync(url_remote);
+                var response = await client.GetAsync(url);
 
-                if (result.StatusCode == HttpStatusCode.OK)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string response = await result.Content.ReadAsStringAsync();
-                    var results = JsonConvert.DeserializeObject<LogResult>(response);
+                    string json = await response.Content.ReadAsStringAsync();
+                    var logResult = JsonConvert.DeserializeObject<LogResult>(json);
 
-                    if (results.status == 1)
+                    if (logResult.status == 1)
                     {
                         TransferStatus = "Password Updated Successfully";
                     }
                     else
                     {
-                        TransferStatus = results.response;
+                        TransferStatus = logResult.response;
                     }
                 }
             }

@@ -121,26 +121,26 @@ namespace ZalvaZo.ViewModels
         {
             HistoryIsRunning = true;
 
-            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password);
-            string url_remote = "https://www.mobileapi.walletservice.example/cug_history.php?" + memberAuth;
+            string parameters = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password);
+            string url = "https://www.mobileapi.walletservice.example/cug_history.php?" + parameters;
             HttpClient client = new HttpClient();
 
             try
             {
-                var result = await client.GetAsync(url_remote);
+                var response = await client.GetAsync(url);
 
-                if (result.StatusCode == HttpStatusCode.OK)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string response = await result.Content.ReadAsStringAsync();
-                    var results = JsonConvert.DeserializeObject<CugHistory>(response);
-                    CugHistory = results.HistoryList;
-                    Message1 = results.Message1;
-                    Message2 = results.Message2;
+                    string json = await response.Content.ReadAsStringAsync();
+                    var history = JsonConvert.DeserializeObject<CugHistory>(json);
+                    CugHistory = history.HistoryList;
+                    Message1 = history.Message1;
+                    Message2 = history.Message2;
                     MessageColor = Color.Red;
-                    if (results.Pop != null)
+                    if (history.Pop != null)
                     {
-                        App.Display(results.Pop);
+                        App.Display(history.Pop);
                     }
                     loadNetworks();
                 }
@@ -156,20 +156,20 @@ namespace ZalvaZo.ViewModels
         public async void AddCug()
         {
             HistoryIsRunning = true;
-            string memberAuth = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&phone=" + Encode(MobileNumber) + "&tpassword=" + Encode(TPassword) + "&network=" + Encode(Network);
-            string url_remote = "https://www.mobileapi.walletservice.example/process_cug.php?" + memberAuth;
+            string parameters = "username=" + Encode(App.Username) + "&password=" + Encode(App.Password) + "&phone=" + Encode(MobileNumber) + "&tpassword=" + Encode(TPassword) + "&network=" + Encode(Network);
+            string url = "https://www.mobileapi.walletservice.example/process_cug.php?" + parameters;
             HttpClient client = new HttpClient();
             try
             {
-                var result = await client.GetAsync(url_remote);
+                var response = await client.GetAsync(url);
 
-                if (result.StatusCode == HttpStatusCode.OK)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    string response = await result.Content.ReadAsStringAsync();
-                    var results = JsonConvert.DeserializeObject<LogResult>(response);
-                    Message1 = results.response;
-                    if (results.status == 1)
+                    string json = await response.Content.ReadAsStringAsync();
+                    var logResult = JsonConvert.DeserializeObject<LogResult>(json);
+                    Message1 = logResult.response;
+                    if (logResult.status == 1)
                     {
                         MessageColor = Color.Green;
                     }
@@ -178,7 +178,7 @@ namespace ZalvaZo.ViewModels
                         MessageColor = Color.Red;
                     }
 
-                    App.Display(results.response);
+                    App.Display(logResult.response);
                 }
             }
             catch (Exception e)
@@ -191,18 +191,17 @@ namespace ZalvaZo.ViewModels
 
         public async void loadNetworks()
         {
-            string url_remote = "https://www.mobileapi.walletservice.example/cug_networks.php";
+            string url = "https://www.mobileapi.walletservice.example/cug_networks.php";
             HttpClient client = new HttpClient();
 
             try
             {
-                var result = await client.GetAsync(url_remote);
+                var response = await client.GetAsync(url);
 
-                if (result.StatusCode == HttpStatusCode.OK)
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    string response = await result.Content.ReadAsStringAsync();
-                    var results = JsonConvert.DeserializeObject<List<string>>(response);
-                    Networks = results;
+                    string json = await response.Content.ReadAsStringAsync();
+                    Networks = JsonConvert.DeserializeObject<List<string>>(json);
                 }
             }
             catch (Exception e)
