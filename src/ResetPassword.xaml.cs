@@ -48,19 +48,19 @@ namespace ZalvaZo.Views
                     // Any other status leaves Notice unchanged and shows no message.
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        var content = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
+                        var logResult = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
 
                         // Only status 1 counts as success; any other value shows the service's
                         // text in red.
-                        if (content.status == 1)
+                        if (logResult.status == 1)
                         {
-                            Notice.Text = content.response;
+                            Notice.Text = logResult.response;
                             Notice.TextColor = Color.Green;
                             Notice.IsVisible = true;
                         }
                         else
                         {
-                            Notice.Text = content.response;
+                            Notice.Text = logResult.response;
                             Notice.TextColor = Color.Red;
                             Notice.IsVisible = true;
                         }

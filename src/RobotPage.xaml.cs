@@ -36,15 +36,15 @@ namespace ZalvaZo.Views
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    LogResult mylog = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
-                    if (mylog.status == 1)
+                    LogResult logResult = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
+                    if (logResult.status == 1)
                     {
-                        Result.Text = mylog.response;
+                        Result.Text = logResult.response;
                         Result.TextColor = Color.Green;
                     }
                     else
                     {
-                        Result.Text = mylog.response;
+                        Result.Text = logResult.response;
                         Result.TextColor = Color.Red;
                     }
                 }

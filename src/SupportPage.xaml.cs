@@ -56,16 +56,16 @@ namespace ZalvaZo.Views
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await Task.Delay(2500);
-                    LogResult processRequest = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
-                    if (processRequest != null && processRequest.status == 1)
+                    LogResult logResult = JsonConvert.DeserializeObject<LogResult>(await response.Content.ReadAsStringAsync());
+                    if (logResult != null && logResult.status == 1)
                     {
-                        Result.Text = processRequest.response;
+                        Result.Text = logResult.response;
                         Result.TextColor = Color.Green;
                         SendingIndicator.IsRunning = false;
                     }
-                    else if (processRequest != null && processRequest.status == 0)
+                    else if (logResult != null && logResult.status == 0)
                     {
-                        Result.Text = processRequest.response;
+                        Result.Text = logResult.response;
                         Result.TextColor = Color.Red;
                         SendingIndicator.IsRunning = false;
                     }

@@ -13,8 +13,7 @@ namespace ZalvaZo.ViewModels
 
         public SupportViewModel()
         {
-            var transaction = LocalDb.database.Table<Outbox>();
-            foreach (Outbox outbox in transaction)
+            foreach (Outbox outbox in LocalDb.database.Table<Outbox>())
             {
                 Supports.Add(new Support() { Body = outbox.Message, Status = outbox.Status, Subject = outbox.Type });
             }
