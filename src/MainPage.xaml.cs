@@ -37,6 +37,14 @@ namespace ZalvaZo.Views
             Balance();
         }
 
+        /// <summary>Makes a tap on the balance run this handler alone.</summary>
+        private void SetBalanceTap(EventHandler handler)
+        {
+            bal.Clicked -= Balance_Clicked;
+            bal.Clicked -= Reload_Clicked;
+            bal.Clicked += handler;
+        }
+
         public async Task NavigateFromMenu(int id)
         {
             if (!MenuPages.ContainsKey(id))
@@ -116,32 +124,24 @@ namespace ZalvaZo.Views
                         logResult.password = EncryptionHelper.Encrypt(logResult.password);
                         await App.DbCon.SaveLoginAsync(logResult);
                         bal.Text = "Balance: N" + logResult.balance;
-                        bal.Clicked -= Reload_Clicked;
-                        bal.Clicked -= Balance_Clicked;
-                        bal.Clicked += Balance_Clicked;
+                        SetBalanceTap(Balance_Clicked);
                     }
                     else
                     {
                         bal.Icon = "reload.png";
-                        bal.Clicked -= Balance_Clicked;
-                        bal.Clicked -= Reload_Clicked;
-                        bal.Clicked += Reload_Clicked;
+                        SetBalanceTap(Reload_Clicked);
                     }
                 }
                 else
                 {
                     bal.Icon = "reload.png";
-                    bal.Clicked -= Balance_Clicked;
-                    bal.Clicked -= Reload_Clicked;
-                    bal.Clicked += Reload_Clicked;
+                    SetBalanceTap(Reload_Clicked);
                 }
             }
             catch 
             {
                 bal.Icon = "reload.png";
-                bal.Clicked -= Balance_Clicked;
-                bal.Clicked -= Reload_Clicked;
-                bal.Clicked += Reload_Clicked;
+                SetBalanceTap(Reload_Clicked);
             }
             httpclient.Dispose();
         }
@@ -167,33 +167,25 @@ namespace ZalvaZo.Views
 
                         await App.DbCon.SaveLoginAsync(logResult);
                         bal.Text = "Balance: N" + logResult.balance;
-                        bal.Clicked -= Reload_Clicked;
-                        bal.Clicked -= Balance_Clicked;
-                        bal.Clicked += Balance_Clicked;
+                        SetBalanceTap(Balance_Clicked);
                     }
                     else
                     {
                         bal.Icon = "reload.png";
-                        bal.Clicked -= Balance_Clicked;
-                        bal.Clicked -= Reload_Clicked;
-                        bal.Clicked += Reload_Clicked;
+                        SetBalanceTap(Reload_Clicked);
                     }
                 }
                 else
                 {
                     bal.Icon = "reload.png";
-                    bal.Clicked -= Balance_Clicked;
-                    bal.Clicked -= Reload_Clicked;
-                    bal.Clicked += Reload_Clicked;
+                    SetBalanceTap(Reload_Clicked);
                 }
 
             }
             catch
             {
                 bal.Icon = "reload.png";
-                bal.Clicked -= Balance_Clicked;
-                bal.Clicked -= Reload_Clicked;
-                bal.Clicked += Reload_Clicked;
+                SetBalanceTap(Reload_Clicked);
             }
             httpclient.Dispose();
         }
